@@ -171,22 +171,22 @@ namespace Kactus.DataService
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] miarreglo;
-            // Anything other than DBNull is cast straight to object[], so a non-array value throws
-            // InvalidCastException and becomes a COMException in the catch-all.
-            if (!(Data is DBNull))
-            {
-                miarreglo = (object[])Data;
-            }
-            else
-            {
-                // DBNull is sent as a one-item array holding "".
-                miarreglo = new object[1];
-                miarreglo[0] = "";
-            }
-
+            object[] miarreglo = null;
             try
             {
+                // Anything other than DBNull is cast straight to object[], so a non-array value throws
+                // InvalidCastException and becomes a COMException in the catch-all.
+                if (!(Data is DBNull))
+                {
+                    miarreglo = (object[])Data;
+                }
+                else
+                {
+                    // DBNull is sent as a one-item array holding "".
+                    miarreglo = new object[1];
+                    miarreglo[0] = "";
+                }
+
                 return com.AS_DataRequest(ProviderName, miarreglo);
             }
             catch (FaultException ex)
@@ -372,20 +372,20 @@ namespace Kactus.DataService
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] arreglo;
-            // DBNull is sent as a one-item array holding "".
-            if (pDataIN is DBNull)
-            {
-                arreglo = new object[1];
-                arreglo[0] = "";
-            }
-            else
-            {
-                arreglo = (object[])pDataIN;
-            }
-
             try
             {
+                object[] arreglo;
+                // DBNull is sent as a one-item array holding "".
+                if (pDataIN is DBNull)
+                {
+                    arreglo = new object[1];
+                    arreglo[0] = "";
+                }
+                else
+                {
+                    arreglo = (object[])pDataIN;
+                }
+
                 object[] clase;
                 int ObjetoADevolver = com.Generic(arreglo, out clase);
                 pDataOUT = clase;

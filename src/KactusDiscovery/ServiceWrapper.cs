@@ -1,0 +1,31 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Builds the client channel to the application server; the contract requires a session, so
+    /// the binding is net.tcp, which carries one.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        /// <summary>
+        /// Factory kept alive with the wrapper so the channel it made stays usable.
+        /// </summary>
+        private readonly ChannelFactory<T> factory;
+
+        /// <summary>
+        /// valueA is the server's host:port and valueB the service name, for example KNmDefSPWCF.
+        /// </summary>
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            var binding = new NetTcpBinding(SecurityMode.None);
+            factory = new ChannelFactory<T>(binding, new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            Channel = factory.CreateChannel();
+        }
+
+        /// <summary>
+        /// Channel created by the factory; AppServerProxy casts it to IClientChannel to close it.
+        /// </summary>
+        public T Channel { get; private set; }
+    }
+}
