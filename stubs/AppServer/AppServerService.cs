@@ -76,8 +76,8 @@ namespace AppServer
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             string tabla = Tabla(ProviderName);
-            string clave = (string)((object[])AS_GetParams(tabla, ref OwnerData))[0];
-            object[] filas = Consultar("SELECT * FROM " + tabla + " WHERE " + clave + " = ?1", new[] { Row }, 1);
+            object[] columnas = (object[])Consultar("SELECT * FROM " + tabla, null, 0)[0];
+            object[] filas = Consultar("SELECT * FROM " + tabla + " WHERE " + columnas[0] + " = ?1", new[] { Row }, 1);
             return filas.Length > 1 ? filas[1] : null;
         }
 
@@ -158,7 +158,8 @@ namespace AppServer
         /// </summary>
         private string Tabla(string ProviderName)
         {
-            string tabla = Tablas().FirstOrDefault(t => string.Equals(t, ProviderName, StringComparison.OrdinalIgnoreCase));
+            string tabla = Tablas()
+                .FirstOrDefault(t => string.Equals(t, ProviderName, StringComparison.OrdinalIgnoreCase));
             if (tabla == null)
             {
                 throw new FaultException("Proveedor desconocido: " + ProviderName);
@@ -181,7 +182,10 @@ namespace AppServer
             using (SqliteCommand cmd = Comando(sql, valores))
             using (SqliteDataReader lector = cmd.ExecuteReader())
             {
-                var filas = new List<object> { Enumerable.Range(0, lector.FieldCount).Select(lector.GetName).ToArray<object>() };
+                var filas = new List<object>
+                {
+                    Enumerable.Range(0, lector.FieldCount).Select(lector.GetName).ToArray<object>()
+                };
                 while ((cuantas < 0 || filas.Count <= cuantas) && lector.Read())
                 {
                     filas.Add(Enumerable.Range(0, lector.FieldCount)

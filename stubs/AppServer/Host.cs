@@ -250,7 +250,8 @@ namespace AppServer
                 }
                 foreach (ParameterInfo parametro in metodo.GetParameters().Where(p => p.ParameterType.IsByRef))
                 {
-                    Serializador(parametro.ParameterType, parametro.Name).WriteObject(escritor, args[parametro.Position]);
+                    Serializador(parametro.ParameterType, parametro.Name)
+                        .WriteObject(escritor, args[parametro.Position]);
                 }
                 escritor.WriteEndElement();
             }

@@ -42,7 +42,8 @@ namespace Kactus.DataService.Tests
         [Fact]
         public void ProgramLogin_GivesUserAndCompany_OrCodeAndTextForWrongClave()
         {
-            Assert.Equal(0, proxy.ProgramLogin(new object[] { "nomina", "clave2" }, out object datos, out string error));
+            Assert.Equal(0, proxy.ProgramLogin(new object[] { "nomina", "clave2" }, out object datos,
+                out string error));
             Assert.Equal(new object[] { "nomina", "002" }, datos);
             Assert.Equal("", error);
 
@@ -57,7 +58,8 @@ namespace Kactus.DataService.Tests
             Assert.Equal(new object[] { "codigo", "nombre", "cargo" }, proxy.AS_GetParams("EMPLEADOS", ref owner));
 
             object parametros = DBNull.Value;
-            var filas = (object[])proxy.AS_GetRecords("EMPLEADOS", 2, out int leidas, 0, null, ref parametros, ref owner);
+            var filas = (object[])proxy.AS_GetRecords("EMPLEADOS", 2, out int leidas, 0, null, ref parametros,
+                ref owner);
             Assert.Equal(2, leidas);
             Assert.Equal(new object[] { 1L, "Ana Gómez", "Analista" }, filas[1]);
             Assert.Equal(3, filas.Length);
