@@ -77,7 +77,8 @@ namespace AppServer
         {
             string tabla = Tabla(ProviderName);
             object[] columnas = (object[])Consultar("SELECT * FROM " + tabla, null, 0)[0];
-            object[] filas = Consultar("SELECT * FROM " + tabla + " WHERE " + columnas[0] + " = ?1", new[] { Row }, 1);
+            object[] filas = Consultar("SELECT * FROM " + tabla + " WHERE " + columnas[0] + " = ?1", new[] { Row },
+                1);
             return filas.Length > 1 ? filas[1] : null;
         }
 

@@ -135,8 +135,8 @@ namespace Kactus.DataService.Tests
         public void Failures_ReachTheCallerAsComExceptions()
         {
             object parametros = DBNull.Value;
-            var ex = Assert.Throws<COMException>(() => proxy.AS_GetRecords("NADA", -1, out _, 0, null, ref parametros,
-                ref owner));
+            var ex = Assert.Throws<COMException>(() => proxy.AS_GetRecords("NADA", -1, out _, 0, null,
+                ref parametros, ref owner));
             Assert.Equal("Proveedor desconocido: NADA", ex.Message);
 
             ex = Assert.Throws<COMException>(() => proxy.AS_DataRequest("EMPLEADOS", 5));
