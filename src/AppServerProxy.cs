@@ -315,12 +315,17 @@ namespace Kactus.DataService
         #region IAppServerProxy Members
 
         /// <summary>
-        /// Replaces the channel without closing the previous one.
+        /// Replaces the channel; the previous one, faulted on a reconnect, is aborted so its session
+        /// is not leaked.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             var factory = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB);
             com = factory.Channel;
         }
@@ -359,10 +364,8 @@ namespace Kactus.DataService
             }
             catch (TimeoutException ex)
             {
-                // A timeout is returned as success (0) with the message in p_txtError, not thrown.
-                p_data_out = 0;
-                p_txtError = ex.Message;
-                return 0;
+                // Thrown like the other failures: returning 0 would report a login that never happened.
+                throw new COMException(ex.Message);
             }
             catch (Exception ex)
             {

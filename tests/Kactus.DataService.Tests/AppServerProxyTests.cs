@@ -1,5 +1,9 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace Kactus.DataService.Tests
@@ -40,7 +44,7 @@ namespace Kactus.DataService.Tests
         }
 
         [Fact]
-        public void ProgramLogin_GivesUserAndCompany_OrCodeAndTextForWrongClave()
+        public void ProgramLogin_GivesUserAndCompany_OrCodeAndTextForWrongClave_OrFailsOnTimeout()
         {
             Assert.Equal(0, proxy.ProgramLogin(new object[] { "nomina", "clave2" }, out object datos,
                 out string error));
@@ -49,6 +53,23 @@ namespace Kactus.DataService.Tests
 
             Assert.Equal(1, proxy.ProgramLogin(new object[] { "nomina", "mala" }, out datos, out error));
             Assert.Equal("Usuario o clave no válidos", error);
+
+            // A server that accepts the connection and never answers makes the login time out.
+            var mudo = new TcpListener(IPAddress.Loopback, 0);
+            mudo.Start();
+            try
+            {
+                proxy.Set_Appserver("localhost:" + ((IPEndPoint)mudo.LocalEndpoint).Port, "KNmDefSPWCF");
+                var canal = (IClientChannel)typeof(AppServerProxy)
+                    .GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+                canal.OperationTimeout = TimeSpan.FromSeconds(1);
+                Assert.Throws<COMException>(() => proxy.ProgramLogin(new object[] { "admin", "kactus" }, out _,
+                    out _));
+            }
+            finally
+            {
+                mudo.Stop();
+            }
         }
 
         [Fact]
