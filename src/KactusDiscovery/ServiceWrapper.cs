@@ -9,22 +9,17 @@ namespace KactusDiscovery
     public class ServiceWrapper<T>
     {
         /// <summary>
-        /// Factory kept alive with the wrapper so the channel it made stays usable.
-        /// </summary>
-        private readonly ChannelFactory<T> factory;
-
-        /// <summary>
         /// valueA is the server's host:port and valueB the service name, for example KNmDefSPWCF.
         /// </summary>
         public ServiceWrapper(string valueA, string valueB)
         {
             var binding = new NetTcpBinding(SecurityMode.None);
-            factory = new ChannelFactory<T>(binding, new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            var factory = new ChannelFactory<T>(binding, new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
             Channel = factory.CreateChannel();
         }
 
         /// <summary>
-        /// Channel created by the factory; AppServerProxy casts it to IClientChannel to close it.
+        /// Channel created by the factory; AppServerProxy casts it to IClientChannel to close or abort it.
         /// </summary>
         public T Channel { get; private set; }
     }
