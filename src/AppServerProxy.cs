@@ -37,8 +37,8 @@ namespace Kactus.DataService
         /// <summary>
         /// Endpoint arguments cached by Set_Appserver so InicializaServer can rebuild the channel.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_servicio;
 
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Kactus.DataService
         {
             // A new channel is needed because the service requires a session, so the server state
             // tied to the old channel is gone.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
                 throw new COMException(g_Txterror);
@@ -318,16 +318,16 @@ namespace Kactus.DataService
         /// Replaces the channel; the previous one, faulted on a reconnect, is aborted so its session
         /// is not leaked.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            var factory = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB);
-            com = factory.Channel;
+            var wrapper = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(servidor, servicio);
+            com = wrapper.Channel;
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Kactus.DataService
         /// <summary>
         /// Must be called before any other member, since it creates the channel they all use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
 
         /// <summary>
         /// Login input is kept and replayed when a data call reconnects.

@@ -9,12 +9,13 @@ namespace KactusDiscovery
     public class ServiceWrapper<T>
     {
         /// <summary>
-        /// valueA is the server's host:port and valueB the service name, for example KNmDefSPWCF.
+        /// servidor is the server's host:port and servicio the service name, for example KNmDefSPWCF.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string servicio)
         {
             var binding = new NetTcpBinding(SecurityMode.None);
-            var factory = new ChannelFactory<T>(binding, new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            var factory = new ChannelFactory<T>(binding,
+                new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
             Channel = factory.CreateChannel();
         }
 
