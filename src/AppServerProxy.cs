@@ -1,5 +1,4 @@
 using System;
-using System.Security;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 
@@ -129,7 +128,7 @@ namespace Kactus.DataService
 
             // The service contract takes object[]; a single value, for example "", is sent as a
             // one-item array.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 miarreglo = (object[])Params;
             }
@@ -212,8 +211,7 @@ namespace Kactus.DataService
         {
             try
             {
-                object ProviderName = com.AS_GetProviderNames();
-                return ProviderName;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -222,8 +220,7 @@ namespace Kactus.DataService
             catch (CommunicationException)
             {
                 InicializaServer();
-                object ProviderName = com.AS_GetProviderNames();
-                return ProviderName;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -494,8 +491,7 @@ namespace Kactus.DataService
             try
             {
                 object[] arreglo = (object[])pDataIN;
-                int resultados = com.GenerarRMT(arreglo);
-                return resultados;
+                return com.GenerarRMT(arreglo);
             }
             catch (FaultException ex)
             {
