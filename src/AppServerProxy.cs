@@ -55,7 +55,7 @@ namespace Kactus.DataService
             }
         }
 
-        #region IAppserver Members
+        #region IAppServer Members
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount,
             ref object OwnerData)
@@ -338,9 +338,9 @@ namespace Kactus.DataService
                 // Stored before the cast so a reconnect replays exactly what the caller sent.
                 g_data_in = p_data_in;
                 object[] arreglo = (object[])p_data_in;
-                object[] clase;
-                int ObjetoADevolver = com.ProgramLogin(arreglo, out clase, out p_txtError);
-                p_data_out = clase;
+                object[] arregloSalida;
+                int ObjetoADevolver = com.ProgramLogin(arreglo, out arregloSalida, out p_txtError);
+                p_data_out = arregloSalida;
                 return ObjetoADevolver;
             }
             catch (FaultException ex)
@@ -386,9 +386,9 @@ namespace Kactus.DataService
                     arreglo = (object[])pDataIN;
                 }
 
-                object[] clase;
-                int ObjetoADevolver = com.Generic(arreglo, out clase);
-                pDataOUT = clase;
+                object[] arregloSalida;
+                int ObjetoADevolver = com.Generic(arreglo, out arregloSalida);
+                pDataOUT = arregloSalida;
                 return ObjetoADevolver;
             }
             catch (FaultException ex)
@@ -464,9 +464,9 @@ namespace Kactus.DataService
             try
             {
                 object[] arreglo = (object[])pArrPrograma;
-                object[] clase;
-                com.BuscarPathProgramaArreglo(arreglo, pStParams, pStTipUsua, pStCodUsua, out clase);
-                pDataOUT = clase;
+                object[] arregloSalida;
+                com.BuscarPathProgramaArreglo(arreglo, pStParams, pStTipUsua, pStCodUsua, out arregloSalida);
+                pDataOUT = arregloSalida;
             }
             catch (FaultException ex)
             {
@@ -541,10 +541,10 @@ namespace Kactus.DataService
             try
             {
                 object[] arreglo = (object[])pDataIN;
-                object[] clase;
-                int altReturn = com.EjecutarSQL(arreglo, out clase, out pStError);
-                pDataOUT = clase;
-                return altReturn;
+                object[] arregloSalida;
+                int ObjetoADevolver = com.EjecutarSQL(arreglo, out arregloSalida, out pStError);
+                pDataOUT = arregloSalida;
+                return ObjetoADevolver;
             }
             catch (FaultException ex)
             {
